@@ -1,0 +1,116 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace selmeria.ia26x
+{
+    /// <summary>
+    /// The outputs here are numbered 0 to 7. Indices outside that range are rejected before the
+    /// device is opened.
+    /// </summary>
+    public class DigitalOutput
+    {
+        public DigitalOutput()
+        {
+        }
+
+        /// <summary>
+        /// Returns the output level of index, or -1 if index is out of range or the call fails.
+        /// </summary>
+        public static int Get(int index)
+        {
+            alvinia dev = new alvinia("DIO1:");
+
+            if (index < 0 || index > 7)
+            {
+                dev = null;
+                return -1;
+            }
+
+            if (dev.Open())
+            {
+                Int32 dwBytesReturned = 0;
+                alvinia._DIO dout;
+                dout.port = 0;
+                dout.data = 0;
+
+                int size = Marshal.SizeOf(dout);
+                IntPtr pBout = Marshal.AllocHGlobal(size);
+                dout.port = index;
+                // The port number goes in, and the driver writes the state back into the same
+                // buffer.
+                Marshal.StructureToPtr(dout, pBout, false);
+                if (dev.DeviceIoControl(alvinia.IOCTL_GET_DOUT, pBout, size, pBout, size, ref dwBytesReturned, IntPtr.Zero))
+                {
+                    alvinia._DIO result = (alvinia._DIO)Marshal.PtrToStructure(pBout, typeof(alvinia._DIO));
+                    dev.Close();
+                    Marshal.FreeHGlobal(pBout);
+                    dev = null;
+
+                    return result.data;
+                }
+                else
+                {
+                    Marshal.FreeHGlobal(pBout);
+                    return -1;
+                }
+            }
+
+            dev = null;
+            return -1;
+        }
+
+        /// <summary>
+        /// Sets output index to value. Only 0 and 1 are accepted. Returns false on bad arguments or
+        /// when the driver fails.
+        /// </summary>
+        public static bool Set(int index, int value)
+        {
+            alvinia dev = new alvinia("DIO1:");
+
+            if (index < 0 || index > 7)
+            {
+                dev = null;
+                return false;
+            }
+
+            if (value != 0 && value != 1)
+            {
+                dev = null;
+                return false;
+            }
+
+            if (dev.Open())
+            {
+                Int32 dwBytesReturned = 0;
+                alvinia._DIO dout;
+                dout.port = 0;
+                dout.data = 0;
+
+                int size = Marshal.SizeOf(dout);
+                IntPtr pBout = Marshal.AllocHGlobal(size);
+                // port and data are set after the structure is zeroed, so the struct is fully
+                // assigned before it is marshalled.
+                dout.port = index;
+                dout.data = value;
+
+                Marshal.StructureToPtr(dout, pBout, false);
+                if (dev.DeviceIoControl(alvinia.IOCTL_SET_DOUT, pBout, size, pBout, size, ref dwBytesReturned, IntPtr.Zero))
+                {
+                    dev.Close();
+                    Marshal.FreeHGlobal(pBout);
+                    dev = null;
+
+                    return true;
+                }
+                else
+                {
+                    Marshal.FreeHGlobal(pBout);
+                    return false;
+                }
+            }
+
+            dev = null;
+            return false;
+        }
+    }
+}
