@@ -11,7 +11,7 @@ namespace SerialSend
         {
             // The port must be switched to RS-232 before it is opened, so that the SerialPort
             // talks to the line in that electrical mode.
-            selmeria.v460.SerialInterface.SetComPortInterface("COM3:", selmeria.v460.SerialInterface.SerialMode.RS232);
+            selmeria.v460.SerialInterface.SetComPortInterface("COM3:", selmeria.v460.SerialInterface.SerialMode.RS232_MODE);
             SerialPort SP = new SerialPort("COM3:", 921600, Parity.None, 8, StopBits.One);
             // RTS/CTS flow control holds writes while the peer deasserts CTS, so a send can block.
             SP.Handshake = Handshake.RequestToSend;

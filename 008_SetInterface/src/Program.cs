@@ -11,12 +11,11 @@ namespace SetInterface
         static void Main(string[] args)
         {
    
-            // Port names keep the trailing colon, as Windows CE device names do; each call sets
-            // one port's electrical mode independently.
-            SerialInterface.SetComPortInterface("COM1:", SerialInterface.SerialMode.modeRS232);
-            SerialInterface.SetComPortInterface("COM2:", SerialInterface.SerialMode.modeRS422);
-            SerialInterface.SetComPortInterface("COM3:", SerialInterface.SerialMode.modeRS485_2Wire);
-            SerialInterface.SetComPortInterface("COM4:", SerialInterface.SerialMode.modeRS485_4Wire);
+            // Ports are given by number; each call sets one port's electrical mode independently.
+            SerialInterface.SetComPortInterface(1, SerialInterface.SerialMode.RS232_MODE);
+            SerialInterface.SetComPortInterface(2, SerialInterface.SerialMode.RS422_MODE);
+            SerialInterface.SetComPortInterface(3, SerialInterface.SerialMode.RS485_2WIRE_MODE);
+            SerialInterface.SetComPortInterface(4, SerialInterface.SerialMode.RS485_4WIRE_MODE);
 
         }
     }

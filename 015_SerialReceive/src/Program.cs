@@ -9,7 +9,7 @@ namespace SerialReceive
         static void Main(string[] args)
         {
             // Otherwise you need to define the Interface to the Serial Port
-            SerialInterface.SetComPortInterface("COM2:", SerialInterface.SerialMode.RS232);
+            SerialInterface.SetComPortInterface("COM2:", SerialInterface.SerialMode.RS232_MODE);
 
             SerialPort serial = new SerialPort("COM2:", 115200, Parity.None, 8, StopBits.One);
             // Set Handshake for TxD (RTS), RxD is always set by the driver

@@ -4,7 +4,7 @@ using SELMERIA;
 
 namespace selmeria.mxsp
 {    
-    public class serial : ISerial
+    public class serial : SELMERIA.ISerial
     {
         /// <summary>
         /// Numeric values are what gets stored in the registry per port, e.g. 1 for 2-wire RS-485.

@@ -184,7 +184,7 @@ namespace selmeria.uc8400
         }
     }
 
-    public class Watchdog : IWatchdog
+    public class Watchdog : SELMERIA.IWatchdog
     {
         private mxdevice dev = null;
 

@@ -4,7 +4,7 @@ namespace selmeria.v2416
     /// Open and Refresh always report success; the device handle is only created here and released
     /// on Close.
     /// </summary>
-    public class watchdog : IWatchdog
+    public class watchdog : SELMERIA.IWatchdog
     {
         mxdevice dev;
         public watchdog()

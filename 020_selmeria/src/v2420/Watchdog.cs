@@ -11,7 +11,7 @@ namespace selmeria.v2420
     /// * Close – Close watchdog device
     /// 
     /// </summary>
-    public class watchdog:IWatchdog
+    public class watchdog:SELMERIA.IWatchdog
     {
         /// <summary>
         /// Holds only the device path set in the constructor. No method below sends a request

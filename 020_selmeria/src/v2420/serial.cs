@@ -6,7 +6,7 @@ namespace selmeria.v2420
     /// <summary>
     /// Modes are kept only in the registry value COMn under HKLM\SOFTWARE\SELMERIA\COM.
     /// </summary>
-    public class serial : SELMERIA.ISerial
+    public class serial : ISerial
     {
         public enum SerialMode : byte
         {
