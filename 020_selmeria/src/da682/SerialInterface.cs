@@ -187,7 +187,6 @@ namespace selmeria.da682
 
             alvinia.UARTMode gpc40_mode = (alvinia.UARTMode)Marshal.PtrToStructure(outputBuffer, typeof(alvinia.UARTMode));
 
-            m_device.Close();
             Marshal.FreeHGlobal(outputBuffer);
 
             int slot = getModule();
@@ -256,6 +255,7 @@ namespace selmeria.da682
                 return false;
             }
 
+            m_device.Close();
             Marshal.FreeHGlobal(inputBuffer);
             m_device = null;
 

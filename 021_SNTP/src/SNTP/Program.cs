@@ -83,9 +83,10 @@ namespace SNTP
                 string s = "sync";
                 int bytesReturned = 0;
 
-                // The input length passed to the driver equals the allocation size, 4 for "sync".
+                // The four ASCII bytes of "sync" are the request; its length is the input size.
                 var length = s.Length;
                 var ptr = Marshal.AllocHGlobal(length);
+                Marshal.Copy(System.Text.Encoding.ASCII.GetBytes(s), 0, ptr, length);
                 p.DeviceIoControl(IOCTL_SERVICE_CONTROL, ptr, length, IntPtr.Zero, 0, ref bytesReturned, IntPtr.Zero);
                 Marshal.FreeHGlobal(ptr);
                 p.Close();

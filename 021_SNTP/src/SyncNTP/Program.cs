@@ -36,6 +36,8 @@ namespace SyncNTP
                 var _Buffer = System.Runtime.
                     InteropServices.Marshal.
                     AllocHGlobal(str.Length);
+                // The four ASCII bytes of "sync" are the request.
+                System.Runtime.InteropServices.Marshal.Copy(System.Text.Encoding.ASCII.GetBytes(str), 0, _Buffer, str.Length);
 
                 // No output is expected, so the output pointer is zero and its size is 0.
                 device.DeviceIoControl(
