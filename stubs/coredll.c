@@ -56,12 +56,18 @@ static size_t line_of(const char *s, const char *key, const char **value)
     return 0;
 }
 
+static const char *next_line(const char *s)
+{
+    s += strcspn(s, "\n");
+    return *s ? s + 1 : s;
+}
+
 char *dev_get(const char *key)
 {
     char *result = NULL;
     pthread_mutex_lock(&state_lock);
     char *text = dev_state_text();
-    for (const char *s = text; *s; s += strcspn(s, "\n") + (s[strcspn(s, "\n")] ? 1 : 0)) {
+    for (const char *s = text; *s; s = next_line(s)) {
         const char *value;
         size_t len = line_of(s, key, &value);
         if (len) {
@@ -82,7 +88,7 @@ void dev_put(const char *key, const char *value)
     size_t size = 0;
     int done = 0;
     FILE *f = open_memstream(&out, &size);
-    for (const char *s = text; *s; s += strcspn(s, "\n") + (s[strcspn(s, "\n")] ? 1 : 0)) {
+    for (const char *s = text; *s; s = next_line(s)) {
         const char *v;
         size_t len = strcspn(s, "\n");
         if (line_of(s, key, &v)) {
@@ -335,11 +341,16 @@ int dev_uart_set(int port, int mode)
     return 0;
 }
 
+/* Sets all the registers at once; each port whose mode changes is printed. */
 static void uart_set_all(uint32_t regs)
 {
-    for (int port = 1; port <= 16; port++)
-        if (dev_uart_get(port) != (int)((regs >> (2 * (port - 1))) & 3))
-            dev_uart_set(port, (regs >> (2 * (port - 1))) & 3);
+    uint32_t old = (uint32_t)dev_num("uart", 0);
+    dev_set_num("uart", regs);
+    for (int port = 1; port <= 16; port++) {
+        int shift = 2 * (port - 1), mode = (regs >> shift) & 3;
+        if (mode != (int)((old >> shift) & 3))
+            dev_say("COM%d set to %s", port, mode_names[mode]);
+    }
 }
 
 /* ---- requests ---- */

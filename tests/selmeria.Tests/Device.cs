@@ -40,7 +40,7 @@ namespace selmeria.Tests
         static string CopyRegistry(string to = null)
         {
             to = to ?? Path.Combine(Path.GetTempPath(), "selmeria-registry-" + Guid.NewGuid().ToString("N"));
-            string from = Path.Combine(FindRoot(AppDomain.CurrentDomain.BaseDirectory), "stubs", "registry");
+            string from = Path.Combine(Root, "stubs", "registry");
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {
                 string target = Path.Combine(to, file.Substring(from.Length + 1));
