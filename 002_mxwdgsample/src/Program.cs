@@ -28,9 +28,10 @@ namespace mxwdg_sample
 
                 string str = Console.ReadLine();
                 // Enter must be pressed within the 5-second timeout passed to mxwdg_open, or the
-                // watchdog expires before the refresh below runs. Only the first character is
-                // checked, so any line starting with q or Q ends the test.
-                if (str.StartsWith("q") || str.StartsWith("Q"))
+                // watchdog expires before the refresh below runs. Null means standard input was
+                // closed; only the first character is checked, so any line starting with q or Q
+                // ends the test.
+                if (str == null || str.StartsWith("q") || str.StartsWith("Q"))
                 {
                     break;
                 }

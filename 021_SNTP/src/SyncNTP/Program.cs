@@ -51,6 +51,7 @@ namespace SyncNTP
 
                 // Freed only after the call returns, and before the device is closed.
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(_Buffer);
+                System.Runtime.InteropServices.Marshal.FreeBSTR(strBuf);
                 device.Close();
             }
         }

@@ -39,8 +39,8 @@ namespace SetInterface
 							string port = "COM" + nPortNum + ":";;
 							// The mode integer is cast straight to SerialMode, so a value with no
 							// matching member still reaches the call.
-							selmeria.v2401.SerialInterface.SetComPortInterface(port, (selmeria.v2401.SerialInterface.SerialMode)nPortMode);
-							Console.WriteLine("{0}={1}", port, (selmeria.v2401.SerialInterface.SerialMode)nPortMode);
+							if (selmeria.v2401.SerialInterface.SetComPortInterface(port, (selmeria.v2401.SerialInterface.SerialMode)nPortMode))
+								Console.WriteLine("{0}={1}", port, (selmeria.v2401.SerialInterface.SerialMode)nPortMode);
 							break;
 				}
 

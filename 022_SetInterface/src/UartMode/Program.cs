@@ -22,9 +22,8 @@ namespace UartMode
             string inputValue = System.Console.ReadLine();
             int choice = Int32.Parse(inputValue);
             ISerial serial = new selmeria.mxsp.serial();
-            // The first choice is read before the loop, so entering 0 at the start still runs one
-            // pass, which does nothing.
-            do
+            // The first choice is read before the loop, so entering 0 at the start ends the program.
+            while (choice != 0)
             {
                 switch (choice)
                 {
@@ -51,7 +50,9 @@ namespace UartMode
                         serial.mxsp_open(port);
                         System.Console.Write("Input the Mode value (0 ~ 3) = ");
                         c = System.Console.ReadLine();
-                        mode = Int32.Parse(c);
+                        // A mode that is no number becomes -1, which mxsp_set_interface refuses.
+                        if (!Int32.TryParse(c, out mode))
+                            mode = -1;
                         serial.mxsp_set_interface(mode);
                         // Reading the mode back after setting it shows what the port actually
                         // reports, not just the value that was entered.
@@ -76,7 +77,6 @@ namespace UartMode
                     choice = 0;
                 }
             }
-            while (choice != 0);
         }
     }
 }
