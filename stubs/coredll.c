@@ -145,6 +145,7 @@ void dev_say(const char *fmt, ...)
 struct event {
     int manual, signaled;
     uint32_t intr;  /* the interrupt bound to it, 0 for none */
+    int masked;     /* its interrupt was raised and InterruptDone has not come yet */
 };
 
 struct message {
@@ -608,23 +609,45 @@ void *CreateEvent(void *security, int manual, int initial, const char *name)
     return h == (uint32_t)-1 ? NULL : (void *)(uintptr_t)h;
 }
 
+/* The event that the interrupt is bound to, or NULL; called under lock. */
+static struct event *bound_to(uint32_t intr)
+{
+    for (int i = 0; i < MAX_HANDLES; i++)
+        if (handles[i].kind == K_EVENT && ((struct event *)handles[i].obj)->intr == intr)
+            return handles[i].obj;
+    return NULL;
+}
+
+/* An interrupt is bound to one event at a time, as on the device. */
 int InterruptInitialize(uint32_t intr, void *event, void *data, uint32_t size)
 {
     pthread_mutex_lock(&lock);
     struct handle *d = handle_of(event);
-    int ok = d && d->kind == K_EVENT;
-    if (ok)
+    int ok = d && d->kind == K_EVENT && !bound_to(intr);
+    if (ok) {
         ((struct event *)d->obj)->intr = intr;
+        ((struct event *)d->obj)->masked = 0;
+    }
     pthread_mutex_unlock(&lock);
     return ok;
+}
+
+/* A raised interrupt stays masked until its handler says it is done. */
+void InterruptDone(uint32_t intr)
+{
+    pthread_mutex_lock(&lock);
+    struct event *e = bound_to(intr);
+    if (e)
+        e->masked = 0;
+    pthread_mutex_unlock(&lock);
 }
 
 void InterruptDisable(uint32_t intr)
 {
     pthread_mutex_lock(&lock);
-    for (int i = 0; i < MAX_HANDLES; i++)
-        if (handles[i].kind == K_EVENT && ((struct event *)handles[i].obj)->intr == intr)
-            ((struct event *)handles[i].obj)->intr = 0;
+    struct event *e = bound_to(intr);
+    if (e)
+        e->intr = 0;
     pthread_mutex_unlock(&lock);
 }
 
@@ -635,8 +658,8 @@ static int signalled(struct handle *d)
     if (d->kind == K_QUEUE)
         return d->read && ((struct queue *)d->obj)->head != NULL;
     struct event *e = d->obj;
-    if (!e->signaled && e->intr && take_key(e->intr))
-        e->signaled = 1;
+    if (!e->signaled && e->intr && !e->masked && take_key(e->intr))
+        e->signaled = e->masked = 1;
     if (!e->signaled)
         return 0;
     if (!e->manual)

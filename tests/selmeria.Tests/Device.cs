@@ -37,7 +37,8 @@ namespace selmeria.Tests
             return dir;
         }
 
-        static string CopyRegistry(string to = null)
+        /// <summary>Copies the registry image, over what the folder given holds.</summary>
+        public static string CopyRegistry(string to = null)
         {
             to = to ?? Path.Combine(Path.GetTempPath(), "selmeria-registry-" + Guid.NewGuid().ToString("N"));
             string from = Path.Combine(Root, "stubs", "registry");
@@ -45,7 +46,7 @@ namespace selmeria.Tests
             {
                 string target = Path.Combine(to, file.Substring(from.Length + 1));
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
+                File.Copy(file, target, true);
             }
             return to;
         }

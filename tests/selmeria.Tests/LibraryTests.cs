@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -176,6 +178,14 @@ namespace selmeria.Tests
             Assert.Equal(2, device.Uart(6));
             Assert.Equal(2, Registry(@"SOFTWARE\SELMERIA\COM", "COM6"));
             Assert.Equal(v481.SerialInterface.SerialMode.UNKNOWN, v481.SerialInterface.GetComPortInterface("COMX:", 6));
+            // Without the registry key the registers are set all the same.
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\SELMERIA\COM");
+            try
+            {
+                Assert.True(v481.SerialInterface.SetComPortInterface(@"\\.\COM1", 6, v481.SerialInterface.SerialMode.RS232_MODE));
+                Assert.Equal(0, device.Uart(6));
+            }
+            finally { Device.CopyRegistry(Device.Registry); }
         }
 
         [Fact]
@@ -289,6 +299,48 @@ namespace selmeria.Tests
             Assert.Throws<Exception>(() => new uc7400.KeyPad("f1"));
         }
 
+        [Fact]
+        public void KeyPad_ReportsEveryPressAlsoAfterStopAndListenAgain()
+        {
+            var device = new Device();
+            var clicks = new BlockingCollection<int>();
+            void Press(string interrupt, int expected)
+            {
+                device.Set("keys", interrupt);
+                Assert.True(clicks.TryTake(out int key, 5000), "no click for " + interrupt);
+                Assert.Equal(expected, key);
+            }
+            var da = new da66x.KeyPad("menu");
+            da.KeyClick += (s, k) => clicks.Add(k);
+            da.listen();
+            Press("50", 1);
+            Press("50", 1);
+            da.stop();
+            da.listen();
+            // While da holds interrupt 50, another listener of it is refused and says so.
+            var console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                new uc7400.KeyPad("F1").listen();
+                Assert.True(SpinWait.SpinUntil(() => printed.ToString().Contains("InterruptInitialize fail! (50)"), 5000));
+            }
+            finally { Console.SetOut(console); }
+            Press("50", 1);
+            Press("50", 1);
+            da.stop();
+            var uc = new uc7400.KeyPad("F3");
+            uc.KeyClick += (s, k) => clicks.Add(k);
+            uc.listen();
+            Press("52", 3);
+            uc.stop();
+            uc.listen();
+            Press("52", 3);
+            Press("52", 3);
+            uc.stop();
+        }
+
         // ---- L07 RTC, L08 BIOS, L09 programmable LED, L10 GPIO lights ----
 
         [Theory]
@@ -336,6 +388,15 @@ namespace selmeria.Tests
             Assert.True(gpio.mxgpio_set_data(3, 0));
             Assert.Equal(0, gpio.mxgpio_get_data(3));
             gpio.mxgpio_close();
+            // v460's GPIO gives back the data set through GIO1:.
+            var type = Class("v460.GPIO");
+            object gio = Activator.CreateInstance(type);
+            Assert.True((bool)Call(type, "Open", gio));
+            Assert.True((bool)Call(type, "Set", gio, 5u));
+            var data = new object[] { 0u };
+            Assert.True((bool)type.GetMethod("Get").Invoke(gio, data));
+            Assert.Equal(5u, data[0]);
+            Call(type, "Close", gio);
         }
     }
 }

@@ -133,24 +133,33 @@ namespace selmeria.da66x
             hEvent = CECreateEvent(IntPtr.Zero, Convert.ToInt32(false), Convert.ToInt32(false), null);
 
             // Binds the key's system interrupt to the event. If binding fails, the exception is
-            // raised on the listener thread, not in the caller of listen.
-            if (CEInterruptInitialize(nSysIntr, hEvent, IntPtr.Zero, 0))
+            // raised on the listener thread, which prints it and closes the event.
+            try
             {
-                do
+                if (CEInterruptInitialize(nSysIntr, hEvent, IntPtr.Zero, 0))
                 {
-                    // A one-second timeout lets the loop re-check bStop, so stop takes effect
-                    // within about a second. A return value of 0 means the event was signalled.
-                    if (CEWaitForSingleObject(hEvent, 1000) == 0)
+                    do
                     {
-                        OnKeyClick(nKeyNo);
-                    }
-                } while (bStop == false);
-                // Releases the interrupt binding once the loop ends, before the event handle is
-                // closed.
-                CEInterruptDisable(nSysIntr);
+                        // A one-second timeout lets the loop re-check bStop, so stop takes effect
+                        // within about a second. A return value of 0 means the event was signalled;
+                        // InterruptDone then unmasks the interrupt for the next press.
+                        if (CEWaitForSingleObject(hEvent, 1000) == 0)
+                        {
+                            OnKeyClick(nKeyNo);
+                            CEInterruptDone(nSysIntr);
+                        }
+                    } while (bStop == false);
+                    // Releases the interrupt binding once the loop ends, before the event handle is
+                    // closed.
+                    CEInterruptDisable(nSysIntr);
+                }
+                else
+                    throw new Exception("InterruptInitialize fail! (" + nSysIntr.ToString() + ")");
             }
-            else
-                throw new Exception("InterruptInitialize fail! (" + nSysIntr.ToString() + ")");
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+            }
 
 
             // The handle is closed only if the event was actually created.
@@ -166,7 +175,11 @@ namespace selmeria.da66x
         /// </summary>
         public void listen()
         {
-            // Each call creates a new thread waiting on the same interrupt.
+            // Each call creates a new thread waiting on the same interrupt. A stopped listener
+            // ends its last wait first, and the new one runs until stop is called again.
+            if (bStop && trdKeypadlisten != null)
+                trdKeypadlisten.Join();
+            bStop = false;
             trdKeypadlisten = new Thread(new ThreadStart(ThreadTask));
             trdKeypadlisten.Priority = ThreadPriority.Normal;
             trdKeypadlisten.Start();
@@ -235,6 +248,9 @@ namespace selmeria.da66x
 
         [DllImport("coredll.dll", EntryPoint = "InterruptInitialize", SetLastError = true)]
         private static extern Boolean CEInterruptInitialize(UInt32 idInt, IntPtr hEvent, IntPtr pvData, UInt32 cbData);
+
+        [DllImport("coredll.dll", EntryPoint = "InterruptDone", SetLastError = true)]
+        private static extern void CEInterruptDone(UInt32 idInt);
 
         [DllImport("coredll.dll", EntryPoint = "InterruptDisable", SetLastError = true)]
         private static extern void CEInterruptDisable(UInt32 idInt);

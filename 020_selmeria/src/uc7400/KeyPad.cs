@@ -62,6 +62,8 @@ namespace selmeria.uc7400
         [DllImport("coredll.dll", SetLastError = true)]
         private static extern bool InterruptInitialize(uint idInt, IntPtr hEvent, IntPtr pvData, uint cbData);
         [DllImport("coredll.dll", SetLastError = true)]
+        private static extern void InterruptDone(uint idInt);
+        [DllImport("coredll.dll", SetLastError = true)]
         private static extern void InterruptDisable(uint idInt);
         [DllImport("coredll.dll", SetLastError = true)]
         private static extern int WaitForSingleObject(IntPtr hHandle, uint dwMilliseconds);
@@ -127,11 +129,11 @@ namespace selmeria.uc7400
         {
             try
             {
-                if (!bStop)
-                {
-                    this.stop();
-                }
-                trdKeypadlisten = null;
+                    if (!bStop)
+                    {
+                        this.stop();
+                    }
+                    trdKeypadlisten = null;
             }
             catch (System.Exception ex) { System.Console.WriteLine(ex.Message); }
         }
@@ -147,7 +149,9 @@ namespace selmeria.uc7400
         {
             hEvent = CreateEvent(System.IntPtr.Zero, System.Convert.ToInt32(false), System.Convert.ToInt32(false), null);
             // The interrupt id must be bound to the event before waiting. If binding fails, the
-            // exception is raised on the listener thread, not in the caller of listen().
+            // exception is raised on the listener thread, which prints it and closes the event.
+            try
+            {
             if (InterruptInitialize(nSysIntr, hEvent, System.IntPtr.Zero, 0))
             {
                 do
@@ -159,6 +163,8 @@ namespace selmeria.uc7400
                         // KeyClick handlers run on this listener thread, not on the thread that
                         // called listen().
                         OnKeyClick(this.nKeyNo);
+                        // Unmasks the interrupt for the next press.
+                        InterruptDone(nSysIntr);
                     }
                 } while (!bStop);
                 // The interrupt is released before the event handle is closed, so the interrupt is
@@ -166,13 +172,18 @@ namespace selmeria.uc7400
                 InterruptDisable(nSysIntr);
             }
             else { throw (new System.Exception("InterruptInitialize fail! (" + nSysIntr.ToString() + ")")); }
+            }
+            catch (System.Exception ex) { System.Console.WriteLine(ex.Message); }
             if (hEvent.ToInt32() != 0) { CloseHandle(hEvent); }
         }
         /// <summary>
-        /// Each call starts a new listener thread for the same interrupt id.
+        /// Each call starts a new listener thread for the same interrupt id. A stopped listener
+        /// ends its last wait first, and the new one runs until stop() is called again.
         /// </summary>
         public void listen()
         {
+            if (bStop && trdKeypadlisten != null) { trdKeypadlisten.Join(); }
+            bStop = false;
             trdKeypadlisten = new System.Threading.Thread(ThreadTask);
             trdKeypadlisten.Priority = System.Threading.ThreadPriority.Normal;
             trdKeypadlisten.Start();

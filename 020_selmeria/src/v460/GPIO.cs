@@ -47,10 +47,14 @@ namespace selmeria.v460
             if (!dev.isOpen())
                 return false;
 
-            IntPtr pData = new IntPtr((long)uData);
+            // The driver writes the data to a four-byte buffer, which is read back into uData.
+            IntPtr pData = System.Runtime.InteropServices.Marshal.AllocHGlobal(4);
 
-            dev.IoControl(alvinia.IOCTL_GPIO_GET,IntPtr.Zero, pData);
-            return true;
+            bool bRet = dev.IoControl(alvinia.IOCTL_GPIO_GET, IntPtr.Zero, 0, pData, 4);
+            if (bRet)
+                uData = (uint)System.Runtime.InteropServices.Marshal.ReadInt32(pData);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(pData);
+            return bRet;
         }
 
         public bool Set(uint uData)

@@ -56,13 +56,19 @@ namespace selmeria.v481
                 
             if(dev.Open() == false)
             {
+			    Marshal.FreeHGlobal(pt);
 			    return false;    
             }
   			
             Marshal.StructureToPtr(old_mode, pt, false);
 			// The current register pair is read first so that the other ports keep their modes
-			// when it is written back.
-			dev.IoControl(mxdevice.SELMERIA_GET_OP_MODE, IntPtr.Zero, 0, pt, size);
+			// when it is written back; if it cannot be read, nothing is written.
+			if (dev.IoControl(mxdevice.SELMERIA_GET_OP_MODE, IntPtr.Zero, 0, pt, size) == false)
+			{
+			    dev.Close();
+			    Marshal.FreeHGlobal(pt);
+			    return false;
+			}
 		    uart_mode = (mxdevice.UARTMode)Marshal.PtrToStructure(pt, typeof(mxdevice.UARTMode));
                 
 		    // A port number outside 0 to 8 throws IndexOutOfRangeException here.
@@ -85,6 +91,7 @@ namespace selmeria.v481
             Marshal.StructureToPtr(uart_mode, pt, false);
 			bool ii = dev.IoControl(mxdevice.SELMERIA_SET_OP_MODE, pt, size, IntPtr.Zero, 0);
             dev.Close();
+            Marshal.FreeHGlobal(pt);
                 
 			// The registry copy is written only after the driver has accepted the new mode.
 			if(ii)
@@ -94,7 +101,8 @@ namespace selmeria.v481
 				if (key == null) {
 					Console.WriteLine ("The registry key doesn't exist");
 				}
-				key.SetValue (regCOM, rvalue);
+				else
+					key.SetValue (regCOM, rvalue);
 				
 				return true;
 			}
@@ -125,10 +133,12 @@ namespace selmeria.v481
             
 			if (dev.IoControl(mxdevice.SELMERIA_GET_OP_MODE, IntPtr.Zero, 0, pt, size)==false)
             {
+			    dev.Close();
 			    Marshal.FreeHGlobal(pt);
                 return SerialMode.UNKNOWN;    
 			}
             uart_mode = (mxdevice.UARTMode)Marshal.PtrToStructure(pt, typeof(mxdevice.UARTMode));
+            Marshal.FreeHGlobal(pt);
 			
             dev.Close();
 			// All eight ports are decoded from the two bytes on every call, although only one of
