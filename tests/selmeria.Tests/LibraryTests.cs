@@ -209,6 +209,11 @@ namespace selmeria.Tests
             Assert.False((bool)Call(type, "SetComPortInterface", null, 5, 1));
             Assert.Equal(0, Convert.ToInt32(Call(type, "GetComPortInterface", null, 5)));
             Assert.True((bool)Call(type, "SetComPortInterface", null, 3, 0));
+            // A port with no value in the registry reads as RS-232.
+            var com = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SELMERIA\COM", true);
+            com.DeleteValue("COM4");
+            try { Assert.Equal(0, Convert.ToInt32(Call(type, "GetComPortInterface", null, 4))); }
+            finally { com.SetValue("COM4", 0u, RegistryValueKind.DWord); com.Close(); }
         }
 
         [Fact]

@@ -93,10 +93,10 @@ namespace selmeria.mc4610
 
             String PortM1;
 
-            RegistryKey com_info = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SELMERIA\COM", true);
-            // Expects a value for this port to exist under the key. It is read as text and
-            // converted back to a number.
-            PortM1 = com_info.GetValue(comPortStr).ToString();
+            RegistryKey com_info = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SELMERIA\COM");
+            // A port with no value under the key reads as 0 (RS-232). The value is read as text
+            // and converted back to a number.
+            PortM1 = com_info.GetValue(comPortStr, 0).ToString();
             mode = Convert.ToUInt32(PortM1);
             com_info.Close();
 

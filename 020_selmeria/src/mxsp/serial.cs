@@ -51,10 +51,11 @@ namespace selmeria.mxsp
         public override int mxsp_get_interface()
         {
             int mode = 0;
-            RegistryKey rwkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\SELMERIA\\COM", true);
+            RegistryKey rwkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\SELMERIA\\COM");
 
-            // Throws if the key or the COMn value is absent, or if the value is not numeric.
-            string rwStr = rwkey.GetValue(regCOM).ToString();
+            // A port with no COMn value reads as 0 (RS-232). Throws if the key is absent, or if
+            // the value is not numeric.
+            string rwStr = rwkey.GetValue(regCOM, 0).ToString();
             mode = Convert.ToInt32(rwStr);
             rwkey.Close();
             return mode;

@@ -83,10 +83,10 @@ namespace selmeria.v2400
             RegistryKey registry;
             string ss;
 
-            registry = Registry.LocalMachine.OpenSubKey (@"SOFTWARE\SELMERIA\COM", true);
-            // The stored value is read back through its text form and cast to the enum without a
-            // range check.
-            ss = registry.GetValue(regCOM).ToString(); 
+            registry = Registry.LocalMachine.OpenSubKey (@"SOFTWARE\SELMERIA\COM");
+            // The stored value, 0 (RS-232) when the port has none, is read back through its text
+            // form and cast to the enum without a range check.
+            ss = registry.GetValue(regCOM, 0).ToString(); 
             i = System.Convert.ToUInt32(ss);
             registry.Close();
 			

@@ -31,14 +31,14 @@ namespace selmeria.v2416
         public override bool Open(int port)
         {
             string portname = "\\\\.\\COM" + port;
-            // regCOM is set before the range check, so a rejected port still replaces the name
-            // that later calls use.
-            regCOM = "COM" + port;
-
+            // regCOM is set after the range check, so a rejected port leaves the name that
+            // later calls use.
             if (port < 1 || port > 4)
             {
                 return false;
             }
+
+            regCOM = "COM" + port;
 
             dev = new mxdevice(portname);
             return true;
@@ -57,8 +57,9 @@ namespace selmeria.v2416
             RegistryKey registry;
             string str;
 
-            registry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SELMERIA\COM", true);
-            str = registry.GetValue(regCOM).ToString();
+            // A port with no value reads as 0 (RS-232).
+            registry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SELMERIA\COM");
+            str = registry.GetValue(regCOM, 0).ToString();
             i = Convert.ToInt32(str);
             registry.Close();
             return i;

@@ -124,8 +124,9 @@ namespace selmeria.w406
 			IntPtr tmpPtr = Marshal.AllocHGlobal(Marshal.SizeOf(tmp));
 			Marshal.StructureToPtr(tmp, tmpPtr, false);
 			try{
-				// The structure is read from the pointer the driver returns, not from the block
-				// allocated above.
+				// The structure is read from the pointer the driver returns, so the block
+				// allocated above is freed first.
+				Marshal.FreeHGlobal(tmpPtr);
 				tmpPtr=CEReceiveSMS(dwMessageID);
 				tmp=(SMS_r)(Marshal.PtrToStructure(tmpPtr, typeof(SMS_r)));
 				ASCIIEncoding enc=new ASCIIEncoding();
