@@ -48,6 +48,7 @@ namespace selmeria.da682
                     slot++;
                 }
             }
+            com_info.Close();
             return slot;
         }
 
@@ -74,6 +75,7 @@ namespace selmeria.da682
                 if(!m_device.DeviceIoControl(alvinia.IOCTL_GET_MODE, IntPtr.Zero, 0, 
                     outputBuffer, size, ref retSize, IntPtr.Zero))
                 {
+                    m_device.Close();
                     Marshal.FreeHGlobal(outputBuffer);
                     return mode;
                 }
@@ -81,6 +83,7 @@ namespace selmeria.da682
             else
             {
                 Console.WriteLine("can't open \\\\.\\ModeDev!");
+                Marshal.FreeHGlobal(outputBuffer);
                 return mode;
             }
 
@@ -164,6 +167,10 @@ namespace selmeria.da682
             alvinia m_device;
             m_device = new alvinia(@"\\.\ModeDev");
 
+            // Only the modes 0 to 3 fit a port's two bits; UNKNOWN and larger values are refused.
+            if ((byte)Mode > 3)
+                return false;
+
             alvinia.UARTMode uartmode = new alvinia.UARTMode();
             int ret = 0;            
             int size = Marshal.SizeOf(uartmode);
@@ -176,12 +183,14 @@ namespace selmeria.da682
                     outputBuffer, size, 
                     ref ret, IntPtr.Zero))
                 {
+                    m_device.Close();
                     Marshal.FreeHGlobal(outputBuffer);                  
                     return false;
                 }
             }
             else
             {
+                Marshal.FreeHGlobal(outputBuffer);
                 return false;
             }
 
@@ -191,8 +200,7 @@ namespace selmeria.da682
 
             int slot = getModule();
             int com = nCOM;
-            // Mode must be 0 to 3. Larger values shifted into place would also set the bits of
-            // neighbouring ports.
+            // Mode is 0 to 3 here, so shifted into place it sets this port's bits alone.
             int val = (byte)Mode;
 
             if (slot == 1)
@@ -251,6 +259,7 @@ namespace selmeria.da682
                 IntPtr.Zero, 0, 
                 ref ret,IntPtr.Zero))
             {
+                m_device.Close();
                 Marshal.FreeHGlobal(inputBuffer);
                 return false;
             }

@@ -60,9 +60,11 @@ namespace selmeria.da710
             {
                RegistryKey com_info = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SELMERIA\COM\1180", true);
                com_info.SetValue(comPortStr, (uint)mode, RegistryValueKind.DWord);
+               com_info.Close();
 
                com_info = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SELMERIA\COM\1380", true);
                com_info.SetValue(comPortStr, (uint)mode, RegistryValueKind.DWord);
+               com_info.Close();
                
                // Flush writes both changes to disk before reporting success.
                Registry.LocalMachine.Flush();

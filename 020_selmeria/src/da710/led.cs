@@ -119,6 +119,7 @@ namespace selmeria.da710
                 // A false result from this request returns -1.
                 if (dev.DeviceIoControl(mxdevice.IOCTL_GET_DIN, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pt);
                     return -1;
                 }
@@ -153,6 +154,7 @@ namespace selmeria.da710
                 byte outData = 0;
                 if (dev.IoControl(mxdevice.IOCTL_GET_DIN_ALL, ref inData, ref outData) == false)
                 {
+                    dev.Close();
                     dev = null;
                     return 0;
                 }
@@ -204,6 +206,7 @@ namespace selmeria.da710
                 dev.DeviceIoControl(mxdevice.IOCTL_GET_DOUT, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero);
                 if (dev.DeviceIoControl(mxdevice.IOCTL_GET_DOUT, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pt);
                     return -1;
                 }
@@ -259,6 +262,7 @@ namespace selmeria.da710
                 //execute io control call
                 if (dev.DeviceIoControl(mxdevice.IOCTL_SET_DOUT, pt, size, IntPtr.Zero, 0, ref rlen, System.IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pt);
                     return false;
                 }

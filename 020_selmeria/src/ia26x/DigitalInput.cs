@@ -40,6 +40,7 @@ namespace selmeria.ia26x
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pBin);
                     return -1;
                 }
@@ -63,6 +64,7 @@ namespace selmeria.ia26x
 
                 if (dev.IoControl(alvinia.IOCTL_GET_DIN_ALL, ref IN, ref wInput) == false)
                 {
+                    dev.Close();
                     dev = null;
                     return 0;
                 }

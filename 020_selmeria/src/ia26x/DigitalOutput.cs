@@ -50,6 +50,7 @@ namespace selmeria.ia26x
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pBout);
                     return -1;
                 }
@@ -104,6 +105,7 @@ namespace selmeria.ia26x
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pBout);
                     return false;
                 }

@@ -44,6 +44,7 @@ namespace selmeria.mc4610
                 // A false result from this request returns -1.
                 if (dev.DeviceIoControl(mxdevice.IOCTL_GET_DIN, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pt);
                     return -1;
                 }
@@ -78,6 +79,7 @@ namespace selmeria.mc4610
                 byte outData = 0;
                 if (dev.IoControl(mxdevice.IOCTL_GET_DIN_ALL, ref inData, ref outData) == false)
                 {
+                    dev.Close();
                     dev = null;
                     return 0;
                 }
@@ -130,6 +132,7 @@ namespace selmeria.mc4610
                 dev.DeviceIoControl(mxdevice.IOCTL_GET_DOUT, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero);
                 if (dev.DeviceIoControl(mxdevice.IOCTL_GET_DOUT, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pt);
                     return -1;
                 }
@@ -185,6 +188,7 @@ namespace selmeria.mc4610
                 //execute io control call
                 if (dev.DeviceIoControl(mxdevice.IOCTL_SET_DOUT, pt, size, IntPtr.Zero, 0, ref rlen, System.IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pt);
                     return false;
                 }

@@ -40,6 +40,7 @@ namespace selmeria.uc7400
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(lpInBuffer);
                     return -1;
                 }
@@ -68,6 +69,7 @@ namespace selmeria.uc7400
 				// the driver is what is returned.
 				if (!dev.IoControl(alvinia.IOCTL_GET_DIN_ALL, ref channel, ref data))
 				{
+					dev.Close();
 					dev = null;
 					return 0;
 				}
@@ -124,6 +126,7 @@ namespace selmeria.uc7400
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(lpInBuffer);
                     return -1;
                 }
@@ -174,6 +177,7 @@ namespace selmeria.uc7400
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(lpInBuffer);
                     return false;
                 }

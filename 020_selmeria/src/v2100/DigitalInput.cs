@@ -39,6 +39,7 @@ namespace selmeria.v2100
 
                 if (dev.DeviceIoControl(alvinia.IOCTL_GET_DIN, dio_buff, dio_size, ref data, 4, ref byteRet, IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(dio_buff);
                     return ret;
                 }
@@ -70,6 +71,7 @@ namespace selmeria.v2100
                 byte input = 0;
                 if (dev.IoControl(alvinia.IOCTL_GET_DIN_ALL, ref input, ref data) == false)
                 {
+                    dev.Close();
                     dev = null;
                     return 0;
                 }

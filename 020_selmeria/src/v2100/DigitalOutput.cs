@@ -44,6 +44,7 @@ namespace selmeria.v2100
 
                 if (dev.DeviceIoControl(alvinia.IOCTL_GET_DOUT, dio_buff, dio_size, ref data, 4, ref byteRet, IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(dio_buff);
                     return ret;
                 }
@@ -94,9 +95,10 @@ namespace selmeria.v2100
                 Marshal.StructureToPtr(dio, dio_buff, false);
 
                 // This call sends the port and value only and expects no output buffer; a false
-                // result returns without closing the device.
+                // result closes the device and returns.
                 if (dev.DeviceIoControl(alvinia.IOCTL_SET_DOUT, dio_buff, dio_size, IntPtr.Zero, 0, ref byteRet, IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(dio_buff);
                     return false;
                 }

@@ -51,6 +51,7 @@ namespace selmeria.v2100
                 	module_no++;
 			}		
 		
+            key.Close();
             return module_no;
     	}
 		

@@ -49,6 +49,7 @@ namespace selmeria.v2101
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pBin);
                     return -1;
                 }
@@ -72,6 +73,7 @@ namespace selmeria.v2101
 
                 if (dev.IoControl(alvinia.IOCTL_GET_DIN_ALL, ref IN, ref wInput) == false)
                 {
+                    dev.Close();
                     dev = null;
                     return 0;
                 }

@@ -50,6 +50,7 @@ namespace selmeria.v2101
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pBout);
                     return -1;
                 }
@@ -104,6 +105,7 @@ namespace selmeria.v2101
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pBout);
                     return false;
                 }

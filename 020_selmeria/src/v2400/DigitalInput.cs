@@ -45,6 +45,7 @@ namespace selmeria.v2400
                 // A false result from this request returns -1.
                 if (dev.DeviceIoControl(mxdevice.IOCTL_GET_DIN, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pt);
                     return -1;
                 }
@@ -80,6 +81,7 @@ namespace selmeria.v2400
                 byte outData = 0;
                 if (dev.IoControl(mxdevice.IOCTL_GET_DIN_ALL, ref inData, ref outData) == false)
                 {
+                    dev.Close();
                     dev = null;
                     return 0;
                 }
@@ -134,6 +136,7 @@ namespace selmeria.v2400
                 dev.DeviceIoControl(mxdevice.IOCTL_GET_DOUT, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero);
                 if (dev.DeviceIoControl(mxdevice.IOCTL_GET_DOUT, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pt);
                     return -1;
                 }
@@ -189,6 +192,7 @@ namespace selmeria.v2400
                 //execute io control call
                 if (dev.DeviceIoControl(mxdevice.IOCTL_SET_DOUT, pt, size, IntPtr.Zero, 0, ref rlen, System.IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pt);
                     return false;
                 }

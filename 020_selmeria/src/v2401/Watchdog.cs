@@ -70,9 +70,10 @@ namespace selmeria.v2401
                 Marshal.StructureToPtr(dioPara, pDioPara, false);
 
                 // The port number is sent in and the value comes back in the same buffer. On
-                // failure the device is returned without being closed.
+                // failure the device is closed and -1 returned.
                 if (!dev.DeviceIoControl(alvinia.IOCTL_GET_DIN, pDioPara, dioParaSize, pDioPara, dioParaSize, ref ret, IntPtr.Zero))
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pDioPara);
                     return -1;
                 }
@@ -99,6 +100,7 @@ namespace selmeria.v2401
                 byte data = 0;
                 if (!dev.IoControl(alvinia.IOCTL_GET_DIN_ALL, ref ret, ref data))
                 {
+                    dev.Close();
                     dev = null;
                     return 0;
                 }
@@ -138,6 +140,7 @@ namespace selmeria.v2401
 
                 if (!dev.DeviceIoControl(alvinia.IOCTL_GET_DOUT, pDioPara, dioParaSize, pDioPara, dioParaSize, ref ret, IntPtr.Zero))
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pDioPara);
                     return -1;
                 }
@@ -181,6 +184,7 @@ namespace selmeria.v2401
 
                 if (!dev.DeviceIoControl(alvinia.IOCTL_SET_DOUT, pDioPara, dioParaSize, pDioPara, dioParaSize, ref ret, IntPtr.Zero))
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pDioPara);
                     return false;
                 }

@@ -110,6 +110,7 @@ namespace selmeria.v2420
 
                 if (!_v2420.DeviceIoControl(alvinia.IOCTL_GET_DIN, inputData, size, ref outputBuffer, 4, ref retSize, IntPtr.Zero))
                 {
+                    _v2420.Close();
                     Marshal.FreeHGlobal(inputData);
                     return -1;
                 }
@@ -152,6 +153,7 @@ namespace selmeria.v2420
 
                 if (!_v2420.IoControl(alvinia.IOCTL_GET_DIN_ALL, ref inputBuffer, ref outputBuffer))
                 {
+                    _v2420.Close();
                     _v2420 = null;
                     // A failed read returns 0, which looks the same as all inputs low.
                     return 0;
@@ -213,6 +215,7 @@ namespace selmeria.v2420
 
                 if (!_v2420.DeviceIoControl(alvinia.IOCTL_GET_DOUT, inputData, size, ref outputBuffer, 4, ref retSize, IntPtr.Zero))
                 {
+                    _v2420.Close();
                     Marshal.FreeHGlobal(inputData);
                     return -1;
                 }
@@ -272,6 +275,7 @@ namespace selmeria.v2420
 
                 if (!_v2420.DeviceIoControl(alvinia.IOCTL_SET_DOUT, inputBuffer, size, IntPtr.Zero, 0, ref retSize, IntPtr.Zero))
                 {
+                    _v2420.Close();
                     Marshal.FreeHGlobal(inputBuffer);
                     return false;
                 }

@@ -37,10 +37,11 @@ namespace selmeria.v460
                 // unmanaged memory first.
                 Marshal.StructureToPtr(dio, dio_buff, false);
 
-                // The driver writes four bytes into data; a failed call returns -1 here without
-                // closing the device.
+                // The driver writes four bytes into data; a failed call closes the device and
+                // returns -1 here.
                 if (dev.DeviceIoControl(alvinia.IOCTL_GET_DIN, dio_buff, dio_size, ref data, 4, ref byteRet, IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(dio_buff);
                     return ret;
                 }
@@ -72,6 +73,7 @@ namespace selmeria.v460
                 byte input = 0;
                 if (dev.IoControl(alvinia.IOCTL_GET_DIN_ALL, ref input, ref data) == false)
                 {
+                    dev.Close();
                     dev = null;
                     return 0;
                 }

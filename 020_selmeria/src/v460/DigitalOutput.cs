@@ -41,10 +41,11 @@ namespace selmeria.v460
                 IntPtr dio_buff = Marshal.AllocHGlobal(dio_size);
                 Marshal.StructureToPtr(dio, dio_buff, false);
 
-                // The driver writes four bytes into data; a failed call returns -1 here without
-                // closing the device.
+                // The driver writes four bytes into data; a failed call closes the device and
+                // returns -1 here.
                 if (dev.DeviceIoControl(alvinia.IOCTL_GET_DOUT, dio_buff, dio_size, ref data, 4, ref byteRet, IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(dio_buff);
                     return ret;
                 }
@@ -95,9 +96,10 @@ namespace selmeria.v460
                 Marshal.StructureToPtr(dio, dio_buff, false);
 
                 // This call sends the port and value only and expects no output buffer; a false
-                // result returns without closing the device.
+                // result closes the device and returns.
                 if (dev.DeviceIoControl(alvinia.IOCTL_SET_DOUT, dio_buff, dio_size, IntPtr.Zero, 0, ref byteRet, IntPtr.Zero) == false)
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(dio_buff);
                     return false;
                 }

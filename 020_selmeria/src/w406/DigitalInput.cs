@@ -43,6 +43,7 @@ namespace selmeria.w406
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pBin);
                     return -1;
                 }
@@ -66,6 +67,7 @@ namespace selmeria.w406
 
                 if (dev.IoControl(alvinia.IOCTL_GET_DIN_ALL, ref IN, ref wInput) == false)
                 {
+                    dev.Close();
                     dev = null;
                     return 0;
                 }

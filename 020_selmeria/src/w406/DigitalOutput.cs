@@ -49,6 +49,7 @@ namespace selmeria.w406
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pBout);
                     return -1;
                 }
@@ -103,6 +104,7 @@ namespace selmeria.w406
                 }
                 else
                 {
+                    dev.Close();
                     Marshal.FreeHGlobal(pBout);
                     return false;
                 }

@@ -149,9 +149,11 @@ namespace selmeria.w406
             if (fd == 0)
                 fd = cellular_modem_open();
 
-            // Both 0 and 0xFFFFFFFF count as a failed open. The handle value is kept either way.
+            // Both 0 and 0xFFFFFFFF count as a failed open. fd goes back to 0, so a later Open
+            // tries again.
             if (fd == 0xFFFFFFFF || fd == 0)
             {
+                fd = 0;
                 return false;
             }
 
