@@ -322,6 +322,7 @@ namespace selmeria.Tests
             Press("50", 1);
             da.stop();
             da.listen();
+            Press("50", 1);
             // While da holds interrupt 50, another listener of it is refused and says so.
             var console = Console.Out;
             var printed = new StringWriter();
@@ -332,7 +333,6 @@ namespace selmeria.Tests
                 Assert.True(SpinWait.SpinUntil(() => printed.ToString().Contains("InterruptInitialize fail! (50)"), 5000));
             }
             finally { Console.SetOut(console); }
-            Press("50", 1);
             Press("50", 1);
             da.stop();
             var uc = new uc7400.KeyPad("F3");
