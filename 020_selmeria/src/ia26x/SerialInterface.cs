@@ -24,7 +24,7 @@ namespace selmeria.ia26x
                 return false;
             }
 
-            bRet = dev.IoControl(1090, ref para);
+            bRet = dev.IoControl(alvinia.SELMERIA_SET_OP_MODE, ref para);
 
             dev.Close();
 

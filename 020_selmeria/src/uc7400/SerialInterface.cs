@@ -25,7 +25,7 @@ namespace selmeria.uc7400
                 return false;
             }
 
-            bRet = dev.IoControl(1090, ref para);
+            bRet = dev.IoControl(alvinia.SELMERIA_SET_OP_MODE, ref para);
 
             dev.Close();
 

@@ -24,7 +24,7 @@ namespace selmeria.uc8400
 			if (!dev.Open())
 				return false;
 
-            bool ret = dev.IoControl(1090u, ref bMode);
+            bool ret = dev.IoControl(mxdevice.SELMERIA_SET_OP_MODE, ref bMode);
 			
             // Closed on both outcomes, so no handle is kept between calls.
             dev.Close();

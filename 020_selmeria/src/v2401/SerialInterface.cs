@@ -17,15 +17,13 @@ namespace selmeria.v2401
         /// </summary>
         public static bool SetComPortInterface(string devCOM, SerialMode mode)
         {
-            uint dwIoControlCode = 0;
             alvinia dev = new alvinia(devCOM);
             byte wData = (byte)mode;
 
             if (dev.Open() == false)
                 return false;
 
-			dwIoControlCode = 1090;
-			if(dev.IoControl(dwIoControlCode, ref wData))
+			if (dev.IoControl(alvinia.SELMERIA_SET_OP_MODE, ref wData))
 			{
                 dev.Close();
 

@@ -17,7 +17,6 @@ namespace selmeria.v460
         /// </summary>
         public static bool SetComPortInterface(string devCOM, SerialMode mode)
         {
-            uint dwIoControlCode = 0;
             alvinia dev = new alvinia(devCOM);
             // The enum's underlying byte is the value the driver receives, so RS232_MODE is 0 and
             // RS485_4WIRE_MODE is 3.
@@ -26,8 +25,7 @@ namespace selmeria.v460
             if (dev.Open() == false)
                 return false;
 
-            dwIoControlCode = 1090;
-            if (dev.IoControl(dwIoControlCode, ref wData))
+            if (dev.IoControl(alvinia.SELMERIA_SET_OP_MODE, ref wData))
             {
                 dev.Close();
                 return true;
