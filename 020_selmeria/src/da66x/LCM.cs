@@ -192,7 +192,7 @@ namespace selmeria.da66x
                 IntPtr pdata = Marshal.AllocHGlobal(size);
                 Marshal.StructureToPtr(data, pdata, false);
                 // Only the input buffer is given, and no output is expected.
-                dev.IoControl(IOCTL_LCM_GOTO_XY, pdata, size, (IntPtr)(0), 0);
+                dev.IoControl(IOCTL_LCM_GOTO_XY, pdata, size, IntPtr.Zero, 0);
 
                 dev.WriteDev(buf, buf.Length, out pcbWritten);
                 dev.Close();

@@ -26,7 +26,7 @@ namespace selmeria.da710
 
                 // No input is sent (size 0), and the driver fills the 4-byte data2 with the LED
                 // bit mask.
-                dev.IoControl(mxdevice.IOCTL_GET_DEBUG_LED, ref data, (int)0, ref data2, (int)4);
+                dev.IoControl(mxdevice.IOCTL_GET_DEBUG_LED, ref data, 0, ref data2, 4);
 
                 dev.Close();
 
@@ -63,7 +63,7 @@ namespace selmeria.da710
 
                 // The mask is sent as 4 bytes, and true follows once the device has opened,
                 // whatever this request returns.
-                dev.IoControl(mxdevice.IOCTL_SET_DEBUG_LED, ref value, (int)4, ref RetSize, (int)4);
+                dev.IoControl(mxdevice.IOCTL_SET_DEBUG_LED, ref value, 4, ref RetSize, 4);
 
                 dev.Close();
 

@@ -18,7 +18,7 @@ namespace selmeria.ia26x
         {
             alvinia dev = new alvinia("UCS1:");
             dev.Open();
-            dev.IoControl(alvinia.IOCTL_BUZZER_ON, (IntPtr)(0));
+            dev.IoControl(alvinia.IOCTL_BUZZER_ON, IntPtr.Zero);
             dev.Close();
             return true;
         }
@@ -27,7 +27,7 @@ namespace selmeria.ia26x
         {
             alvinia dev = new alvinia("UCS1:");
             dev.Open();
-            dev.IoControl(alvinia.IOCTL_BUZZER_OFF, (IntPtr)(0));
+            dev.IoControl(alvinia.IOCTL_BUZZER_OFF, IntPtr.Zero);
             dev.Close();
             return true;
         }

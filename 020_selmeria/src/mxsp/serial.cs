@@ -68,7 +68,7 @@ namespace selmeria.mxsp
             // Ports 3 to 8 accept only 2-wire RS-485; any other mode is rejected before the
             // registry is written.
             if (m_port >= 3 && m_port <= 8)
-                if (mode != (int)(int)SerialMode.RS485_2WIRE_MODE)
+                if (mode != (int)SerialMode.RS485_2WIRE_MODE)
                     return false;
             RegistryKey rwkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\SELMERIA\\COM", true);
             rwkey.SetValue(regCOM, (UInt32)mode, RegistryValueKind.DWord);

@@ -17,7 +17,7 @@ namespace selmeria.uc7400
         }
 
         internal const int INVALID_HANDLE_VALUE = -1;
-        internal const uint OPEN_EXISTING = (uint)3;
+        internal const uint OPEN_EXISTING = 3;
         internal const uint GENERIC_READ = 0x80000000;
         internal const uint GENERIC_WRITE = 0x40000000;
         internal const uint FILE_FLAG_OVERLAPPED = 0x40000000;

@@ -55,7 +55,7 @@ namespace selmeria.v2400
             key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SELMERIA\COM", true);
 
 		    // The mode is stored as a DWORD; for example RS422 is stored as 2.
-		    key.SetValue (regCOM, (uint)((byte)(mode)), Microsoft.Win32.RegistryValueKind.DWord);
+		    key.SetValue (regCOM, (uint)mode, Microsoft.Win32.RegistryValueKind.DWord);
             // Flush pushes the change to storage before success is reported.
             Registry.LocalMachine.Flush();
             key.Close();
@@ -90,7 +90,7 @@ namespace selmeria.v2400
             i = System.Convert.ToUInt32(ss);
             registry.Close();
 			
-            return (SerialMode)((byte)i);
+            return (SerialMode)i;
         }
 
 	}

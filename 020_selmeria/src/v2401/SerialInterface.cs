@@ -34,7 +34,7 @@ namespace selmeria.v2401
                 Microsoft.Win32.RegistryKey regKey;
                 regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\SELMERIA\COM", true);
                 // The mode is stored as a DWORD, so RS422_MODE is saved as 2.
-                regKey.SetValue(dev_name, (uint)(byte)mode, Microsoft.Win32.RegistryValueKind.DWord);
+                regKey.SetValue(dev_name, (uint)mode, Microsoft.Win32.RegistryValueKind.DWord);
                 // Flush is needed so the value reaches persistent storage rather than staying only
                 // in memory.
                 Microsoft.Win32.Registry.LocalMachine.Flush();

@@ -41,7 +41,7 @@ namespace selmeria.v481
         public static bool SetComPortInterface(string devCOM, int COMPortNumber, SerialMode mode)
         {
             string regCOM = "COM" + COMPortNumber.ToString();
-            object rvalue = (int)((byte)(mode));
+            object rvalue = (int)mode;
 			Microsoft.Win32.RegistryKey key;
 			
             mxdevice dev = new mxdevice(devCOM);

@@ -318,7 +318,7 @@ namespace selmeria.w406
             msg.msg_date = "";
             msg.msg_time = "";
 
-            nRecv = wcs_cellular_modem_sms_recv_message(fd, (Int32)index, msg_mode, 
+            nRecv = wcs_cellular_modem_sms_recv_message(fd, index, msg_mode, 
                         ref msg.phone_number, ref msg.msg_text, ref msg.msg_date, ref msg.msg_time, 
 			            ref nRead, ref nTextLen);
 
