@@ -29,7 +29,6 @@ namespace SyncNTP
             // output.
             if (device.Open()) {
                 string str = "sync";
-                var strBuf = System.Runtime.InteropServices.Marshal.StringToBSTR(str);
                 int _RetLen = 0;
                 var outputBuffer = System.IntPtr.Zero;
                 // 调用 IOCTL 方法 IOCTL_SERVICE_CONTROL
@@ -51,7 +50,6 @@ namespace SyncNTP
 
                 // Freed only after the call returns, and before the device is closed.
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(_Buffer);
-                System.Runtime.InteropServices.Marshal.FreeBSTR(strBuf);
                 device.Close();
             }
         }

@@ -36,7 +36,7 @@ namespace SetInterface
 							nPortMode= int.Parse(sPortMode);
 							// Port name is built as "COM" plus the number and a colon, e.g. 2
 							// gives "COM2:".
-							string port = "COM" + nPortNum + ":";;
+							string port = "COM" + nPortNum + ":";
 							// The mode integer is cast straight to SerialMode, so a value with no
 							// matching member still reaches the call.
 							if (selmeria.v2401.SerialInterface.SetComPortInterface(port, (selmeria.v2401.SerialInterface.SerialMode)nPortMode))
