@@ -33,11 +33,11 @@ namespace selmeria.mc4610
                 uint data = 0;
                 // The channel number goes to the driver in a _DIO structure copied into unmanaged
                 // memory, and the driver writes the level into data.
-                mxdevice._DIO aa = new mxdevice._DIO();
-                int size = Marshal.SizeOf(aa);
-                aa.port = index;
+                mxdevice._DIO dio = new mxdevice._DIO();
+                int size = Marshal.SizeOf(dio);
+                dio.port = index;
                 IntPtr pt = Marshal.AllocHGlobal(size);
-                Marshal.StructureToPtr(aa, pt, false);
+                Marshal.StructureToPtr(dio, pt, false);
 
                 //execute io control call
                 dev.DeviceIoControl(mxdevice.IOCTL_GET_DIN, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero);
@@ -122,11 +122,11 @@ namespace selmeria.mc4610
             {
                 int rlen = 0;
                 uint data = 0;
-                mxdevice._DIO aa = new mxdevice._DIO();
-                int size = Marshal.SizeOf(aa);
-                aa.port = index;
+                mxdevice._DIO dio = new mxdevice._DIO();
+                int size = Marshal.SizeOf(dio);
+                dio.port = index;
                 IntPtr pt = Marshal.AllocHGlobal(size);
-                Marshal.StructureToPtr(aa, pt, false);
+                Marshal.StructureToPtr(dio, pt, false);
 
                 //execute io control call
                 dev.DeviceIoControl(mxdevice.IOCTL_GET_DOUT, pt, size, ref data, 4, ref rlen, System.IntPtr.Zero);
@@ -176,14 +176,14 @@ namespace selmeria.mc4610
             if (dev.Open() == true)
             {
                 int rlen = 0;
-                mxdevice._DIO aa = new mxdevice._DIO();
-                int size = Marshal.SizeOf(aa);
-                aa.port = index;
+                mxdevice._DIO dio = new mxdevice._DIO();
+                int size = Marshal.SizeOf(dio);
+                dio.port = index;
                 // data carries the requested level with the channel, and no output buffer is
                 // passed.
-                aa.data = value;
+                dio.data = value;
                 IntPtr pt = Marshal.AllocHGlobal(size);
-                Marshal.StructureToPtr(aa, pt, false);
+                Marshal.StructureToPtr(dio, pt, false);
 
                 //execute io control call
                 if (dev.DeviceIoControl(mxdevice.IOCTL_SET_DOUT, pt, size, IntPtr.Zero, 0, ref rlen, System.IntPtr.Zero) == false)

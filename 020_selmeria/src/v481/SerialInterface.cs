@@ -89,12 +89,12 @@ namespace selmeria.v481
 			}
 
             Marshal.StructureToPtr(uart_mode, pt, false);
-			bool ii = dev.IoControl(mxdevice.SELMERIA_SET_OP_MODE, pt, size, IntPtr.Zero, 0);
+			bool result = dev.IoControl(mxdevice.SELMERIA_SET_OP_MODE, pt, size, IntPtr.Zero, 0);
             dev.Close();
             Marshal.FreeHGlobal(pt);
                 
 			// The registry copy is written only after the driver has accepted the new mode.
-			if(ii)
+			if(result)
 			{
 				//write registry
 				key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey (@"SOFTWARE\SELMERIA\COM", true);
