@@ -22,7 +22,7 @@ namespace SerialReceive
 
             // Blocks the main thread until Enter; DataReceived runs on a worker thread meanwhile,
             // so received lines print while this waits.
-            string sLine = Console.ReadLine();
+            Console.ReadLine();
 
             serial.Close();
             serial = null;

@@ -33,7 +33,6 @@ namespace selmeria.v2400
         /// <returns>True: successful, False failed.</returns>
         public static bool SetComPortInterface(uint COMPortNumber, SerialMode mode)
         {
-            string portName = "\\\\.\\COM" + COMPortNumber;
             string regCOM = "COM" + COMPortNumber;
             
             // Only COM1 to COM4 are accepted.
@@ -71,7 +70,6 @@ namespace selmeria.v2400
         public static SerialMode GetComPortInterface(uint COMPortNumber)
         {
 			string regCOM = "COM" + COMPortNumber;
-            string portName = "\\\\.\\COM" + COMPortNumber;
             uint i = 0;
 			
             // Ports outside 1 to 4 report RS232 instead of an error.

@@ -39,7 +39,6 @@ namespace selmeria.v2420
         /// <returns>Returns true if the function succeeds;otherwise, returns false.</returns>
         public static bool SetComPortInterface(uint COMPortNumber, SerialMode mode)
         {
-            string s = string.Format(@"\\.\COM{0:D}", COMPortNumber);
             string comPortStr = string.Format("COM{0:D}", COMPortNumber);
 
             // Only ports 1 to 4 are accepted. Any other number returns false before the registry
@@ -79,7 +78,6 @@ namespace selmeria.v2420
         public static SerialMode GetComPortInterface(uint COMPortNumber)
         {
             string comPortStr = string.Format("COM{0:D}", COMPortNumber);
-            string s=string.Format(@"\\.\COM{0:D}",COMPortNumber);
             uint mode = 0;
 
             // Out-of-range ports report RS232_MODE, so the result alone can't tell a bad port
