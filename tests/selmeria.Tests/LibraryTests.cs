@@ -31,7 +31,7 @@ namespace selmeria.Tests
             return Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key).GetValue(name);
         }
 
-        // ---- L01 watchdogs ----
+        // ---- watchdogs ----
 
         [Theory]
         [InlineData("da681")] [InlineData("da682")] [InlineData("ia26x")] [InlineData("uc712x")] [InlineData("v2101")]
@@ -81,7 +81,7 @@ namespace selmeria.Tests
             Assert.Equal("", log);
         }
 
-        // ---- L02 digital I/O ----
+        // ---- digital I/O ----
 
         [Theory]
         [InlineData("ia26x")] [InlineData("uc7400")] [InlineData("v2100")] [InlineData("v2101")] [InlineData("v2400")] [InlineData("v2401")]
@@ -130,7 +130,7 @@ namespace selmeria.Tests
             dio.Close();
         }
 
-        // ---- L03 serial interfaces ----
+        // ---- serial interfaces ----
 
         [Theory]
         [InlineData("da66x")] [InlineData("ia26x")] [InlineData("uc712x")] [InlineData("uc7400")] [InlineData("v2101")]
@@ -232,7 +232,7 @@ namespace selmeria.Tests
             }
         }
 
-        // ---- L04 buzzers ----
+        // ---- buzzers ----
 
         [Fact]
         public void Buzzers_BeepAsTheStandInPrints()
@@ -254,7 +254,7 @@ namespace selmeria.Tests
                 + string.Concat(Enumerable.Repeat("[device] buzzer on\n[device] buzzer off\n", 4)), log);
         }
 
-        // ---- L05 LCM, L06 keypads ----
+        // ---- LCM, keypads ----
 
         [Fact]
         public void Lcm_Da66xWritesAtTheCursorAndReadsTheKeypad()
@@ -346,7 +346,7 @@ namespace selmeria.Tests
             uc.stop();
         }
 
-        // ---- L07 RTC, L08 BIOS, L09 programmable LED, L10 GPIO lights ----
+        // ---- RTC, BIOS, programmable LED, GPIO lights ----
 
         [Theory]
         [InlineData("da66x")] [InlineData("uc7400")]

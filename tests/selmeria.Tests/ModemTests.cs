@@ -21,7 +21,7 @@ namespace selmeria.Tests
             return Encoding.ASCII.GetBytes(s + "\0");
         }
 
-        // ---- L11 GPRS ----
+        // ---- GPRS ----
 
         [Fact]
         public void Gprs_ConnectsOnlyWithAReadySIM()
@@ -109,7 +109,7 @@ namespace selmeria.Tests
             gprs.Close();
         }
 
-        // ---- L12 GPRSFunction ----
+        // ---- GPRSFunction ----
 
         [Fact]
         public void GprsFunction_ConnectsDetectsAndReportsErrors()
