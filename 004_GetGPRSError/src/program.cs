@@ -18,27 +18,27 @@ namespace GetGPRSError
                 // so several set flags each print their own line, lowest bit first.
                 switch (result & (1 << i))
                 {
-                    case 1:
+                    case GPRSFunction.BAUDRATE_ERROR_COM3:
                         // WriteLine already ends the line, so each message is followed by a blank
                         // line.
                         Console.WriteLine("BAUDRATE_ERROR_COM3\n");
                         break;
-                    case 2:
+                    case GPRSFunction.BAUDRATE_ERROR_COM4:
                         Console.WriteLine("BAUDRATE_ERROR_COM4\n");
                         break;
-                    case 4:
+                    case GPRSFunction.FLOWCONTROL_ERROR:
                         Console.WriteLine("FLOWCONTROL_ERROR:\n");
                         break;
-                    case 8:
+                    case GPRSFunction.PINCODE_ERROR:
                         Console.WriteLine("PINCODE_ERROR\n");
                         break;
-                    case 16:
+                    case GPRSFunction.TEMPERATURE_ERROR:
                         Console.WriteLine("TEMPERATURE_ERROR:\n");
                         break;
-                    case 32:
+                    case GPRSFunction.SIGNALSTRENGTH_ERROR:
                         Console.WriteLine("SIGNALSTRENGTH_ERROR\n");
                         break;
-                    case 64:
+                    case GPRSFunction.RADIOBAND_ERROR:
                         Console.WriteLine("RADIOBAND_ERROR\n");
                         break;
                 }
